@@ -103,13 +103,13 @@ internal static class PictureFiles
             // For older files the current culture's decimal separator, and any comma, become '.',
             // so "12,5" reads as 12.5.
             value = value
-                .Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".", StringComparison.Ordinal)
+                .Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".")
                 .Replace(',', '.');
         }
 
         float fontSize = float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
         // NaN, infinity, zero, negatives and sizes above 1638 are rejected.
-        if (!float.IsFinite(fontSize) || fontSize <= 0 || fontSize > 1638.0f)
+        if (float.IsNaN(fontSize) || float.IsInfinity(fontSize) || fontSize <= 0 || fontSize > 1638.0f)
         {
             throw new InvalidDataException("The drawing contains an invalid font size.");
         }
