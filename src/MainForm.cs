@@ -106,7 +106,7 @@ internal sealed class MainForm : Form
         Text = "PJPaint - " + Path.GetFileName(path);
     }
 
-    internal void ClickCanvas(Point point) => Report(() =>
+    private void ClickCanvas(Point point) => Report(() =>
     {
         if (stampTool.Checked) AddStamp(point, stampNames.Text);
         else if (textTool.Checked)
