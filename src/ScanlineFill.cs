@@ -74,9 +74,9 @@ internal sealed class ScanlineFill
         return right;
     }
 
-    private unsafe bool CanFill(int* row, int rowIndex, int x, int original, ReadOnlySpan<byte> tolerance)
+    private unsafe bool CanFill(int* row, int rowOffset, int x, int original, ReadOnlySpan<byte> tolerance)
     {
-        if (visited[rowIndex + x]) return false;
+        if (visited[rowOffset + x]) return false;
         int pixel = row[x];
         // Only the three low bytes are compared, one tolerance entry each; the top byte is
         // ignored. With tolerance 10, channel 100 matches seed 92.
