@@ -164,8 +164,7 @@ internal static class PictureFiles
             }
 
             // Version 2 tells ReadOverlays that font sizes are written in invariant form.
-            var invariant = new XElement("PJPaint", new XAttribute("Version", 2), document);
-            new XDocument(invariant).Save(stagedXml);
+            new XDocument(new XElement("PJPaint", new XAttribute("Version", 2), document)).Save(stagedXml);
             Commit(stagedJpg, jpg, backupJpg, jpgExisted);
             // Set only after the JPG is in place, so rollback happens only when it actually
             // replaced the target.
